@@ -55,7 +55,7 @@ namespace _123Scan2_v1.x_Uninstaller
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                p.StartInfo.FileName = "\"" + dst_folder + "\\setup.exe\"";
+                p.StartInfo.FileName = dst_folder + "\\setup.exe";
                 p.StartInfo.Arguments = " -l0x0409  -removeonly /s /f1\"" + dst_folder + "\\unsetup.iss\" /w /SMS /clone_wait";
 
                 p.Start();
