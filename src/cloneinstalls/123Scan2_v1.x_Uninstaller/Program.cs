@@ -82,13 +82,11 @@ namespace _123Scan2_v1.x_Uninstaller
         {
             // Get temporary directory name that no exist
             string tempdir;
-            bool flag = false;
             do
             {
                 tempdir = Path.GetRandomFileName();
                 tempdir = Path.GetTempPath() + tempdir;
-                flag = (File.Exists(tempdir) || Directory.Exists(tempdir));
-            } while (flag);
+            } while (File.Exists(tempdir) || Directory.Exists(tempdir));
 
             // Make temporary directory
             Directory.CreateDirectory(tempdir);
