@@ -26,13 +26,13 @@ namespace _123Scan2_v1.x_Uninstaller
                                           "bOpt2=0" + Environment.NewLine;
 
             // Find correct Uninstall Information
-            if((Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\InstallShield_{BB2E0B1C-100C-46FC-93FC-B322A33038BF}", "Contact", "NoName")) != null)
+            if(Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\InstallShield_{BB2E0B1C-100C-46FC-93FC-B322A33038BF}", "Contact", "NoName") != null)
             {
                 unsetup_configurations = unsetup_configurations.Replace("{E3B49C8F-A50B-4A7D-9FE9-9251D0DC7E22}", "{BB2E0B1C-100C-46FC-93FC-B322A33038BF}");
                 src_folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) +
                     "\\InstallShield Installation Information\\{BB2E0B1C-100C-46FC-93FC-B322A33038BF}";
             }
-            else if ((Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\InstallShield_{E3B49C8F-A50B-4A7D-9FE9-9251D0DC7E22}", "Contact", "NoName")) != null)
+            else if (Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\InstallShield_{E3B49C8F-A50B-4A7D-9FE9-9251D0DC7E22}", "Contact", "NoName") != null)
             {
                 src_folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) +
                     "\\InstallShield Installation Information\\{E3B49C8F-A50B-4A7D-9FE9-9251D0DC7E22}";
